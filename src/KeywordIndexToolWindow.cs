@@ -1,0 +1,18 @@
+using System.Runtime.InteropServices;
+using Microsoft.VisualStudio.Shell;
+
+namespace Microsoft.HelpViewerKeywordIndex
+{
+    /// <summary>
+    /// The tool window the package registers and shows; its content is the keyword index control.
+    /// </summary>
+    [Guid(GuidList.guidToolWindowPersistanceString)]
+    public class KeywordIndexToolWindow : ToolWindowPane
+    {
+        public KeywordIndexToolWindow()
+        {
+            this.Caption = Resources.ToolWindowTitle;
+            this.Content = new HelpViewerKeywordIndex();
+        }
+    }
+}

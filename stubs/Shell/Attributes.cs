@@ -1,0 +1,37 @@
+// Stand-in for the IDE's registration attributes; the stand-in host reads none of them.
+using System;
+
+namespace Microsoft.VisualStudio.Shell
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class ProvideToolWindowAttribute : Attribute
+    {
+        public ProvideToolWindowAttribute(Type toolType)
+        {
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class PackageRegistrationAttribute : Attribute
+    {
+        public bool UseManagedResourcesOnly { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class ProvideMenuResourceAttribute : Attribute
+    {
+        public ProvideMenuResourceAttribute(string resourceID, int version)
+        {
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class InstalledProductRegistrationAttribute : Attribute
+    {
+        public InstalledProductRegistrationAttribute(string productName, string productDetails, string productId)
+        {
+        }
+
+        public int IconResourceID { get; set; }
+    }
+}
