@@ -301,8 +301,7 @@ namespace Microsoft.HelpViewerKeywordIndex
                     IXPathNavigable topicXpath = api.GetTopicXpathForKeyword(kw);  
                     XPathNavigator nav = topicXpath.CreateNavigator();
                     XPathNodeIterator itr = nav.Select("/keywords/topic");
-                    // The first topic is consumed here, so the loop below starts from the second
-                    // match and the else branch uses the first.
+                    // Moves to the first topic, where the loop below and the else branch start.
                     itr.MoveNext();
 
                     if (topicXpath == null)
@@ -318,7 +317,7 @@ namespace Microsoft.HelpViewerKeywordIndex
                         if (itr.Count > 2)
                         {
                             // Loop over the nodes, add it to the list for them to navigate
-                            while (itr.MoveNext())
+                            do
                             {
                                 KwdItem newKwd = new KwdItem();
                                 newKwd.Version = itr.Current.GetAttribute("topicversion", nav.NamespaceURI);
@@ -352,7 +351,7 @@ namespace Microsoft.HelpViewerKeywordIndex
                                 // Marks the keyword so a second selection does not insert the same
                                 // entries again.
                                 kw.Disambiguated = true;
-                            }
+                            } while (itr.MoveNext());
                         }
                         else
                         {
