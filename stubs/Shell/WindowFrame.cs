@@ -19,7 +19,8 @@ namespace Microsoft.VisualStudio.Shell
             if (window == null)
             {
                 window = new Window { Title = pane.Caption, Content = pane.Content };
-                window.Closed += (sender, e) => window = null;
+                // A closed window gives the content back, so that the next Show can host it again.
+                window.Closed += (sender, e) => { window.Content = null; window = null; };
             }
             window.Show();
             window.Activate();
