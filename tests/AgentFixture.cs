@@ -8,7 +8,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 namespace HelpViewerKeywordIndex.Tests
 {
     /// <summary>
-    /// Starts the help agent stand-in as HelpLibAgent.exe, so that StartHelpAgent finds it running,
+    /// Starts the help agent stand-in as a process named HelpLibAgent, so that StartHelpAgent finds it running,
     /// and sites the package as the host does, with an IDE browser that records the URLs it is given.
     /// </summary>
     public class AgentFixture : IDisposable, IServiceProvider, IVsWebBrowsingService

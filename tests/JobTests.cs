@@ -78,7 +78,8 @@ namespace HelpViewerKeywordIndex.Tests
         [Fact]
         public void TopicNavigationCarriesIdVersionAndEmbeddedFlag()
         {
-            api.NavigateTopic(new KwdItem("", "format-95", "95", "en-US", true), "IDE", true);
+            KwdItem topic = new KwdItem("", "format-95", "95", "en-US", true);
+            api.NavigateTopic(topic, "IDE", true);
             string url = LastNavigated();
             Assert.Contains("method=page&id=format-95&", url);
             Assert.Contains("&topicversion=95&embedded=True", url);
@@ -86,11 +87,11 @@ namespace HelpViewerKeywordIndex.Tests
             Assert.Contains("as in Silverlight", page);
             Assert.DoesNotContain("Contents", page);
 
-            api.NavigateTopic(new KwdItem("", "format-95", "95", "en-US", true), "IDE", false);
+            api.NavigateTopic(topic, "IDE", false);
             Assert.Contains("<h2>Contents</h2>", Fetch(LastNavigated()));
 
             int count = agent.Navigated.Count;
-            api.NavigateTopic(new KwdItem("", "format-95", "95", "en-US", true), "", false);
+            api.NavigateTopic(topic, "", false);
             Assert.Equal(count, agent.Navigated.Count);
         }
 
