@@ -1,5 +1,4 @@
-// The host's part: sites the package as the IDE does, with the IDE browser as a service, and opens
-// the Keyword Index window as the menu item does, through command 257.
+// The host's part: sites the package with the IDE browser as a service, and invokes command 257.
 using System;
 using System.ComponentModel.Design;
 using System.Windows;
@@ -28,14 +27,10 @@ namespace Example
             return serviceType == typeof(IVsWebBrowsingService) ? this : null;
         }
 
-        /// <summary>
-        /// The IDE browser: shows the page in a window of its own.
-        /// </summary>
+        // The IDE browser: shows the page in a window of its own.
         public int Navigate(string url, uint navigateFlags, out IVsWindowFrame frame)
         {
-            WebBrowser browser = new WebBrowser();
-            new Window { Title = url, Content = browser }.Show();
-            browser.Navigate(url);
+            new Window { Title = url, Content = new WebBrowser { Source = new Uri(url) } }.Show();
             frame = null;
             return 0;
         }

@@ -4,7 +4,7 @@ using Microsoft.VisualStudio.Shell;
 namespace Microsoft.HelpViewerKeywordIndex
 {
     /// <summary>
-    /// The tool window the package registers and shows; its content is the keyword index control.
+    /// The tool window the package shows, holding the keyword index control.
     /// </summary>
     [Guid(GuidList.guidToolWindowPersistanceString)]
     public class KeywordIndexToolWindow : ToolWindowPane

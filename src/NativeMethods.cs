@@ -2,9 +2,6 @@ using System.Diagnostics;
 
 namespace Microsoft.HelpViewerKeywordIndex
 {
-    /// <summary>
-    /// Session facts the help agent's URL carries.
-    /// </summary>
     static class NativeMethods
     {
         /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 namespace Microsoft.HelpViewerKeywordIndex
 {
     /// <summary>
-    /// The top of the Contents tree: the table of contents' top-level nodes.
+    /// The top-level nodes of the Contents tree.
     /// </summary>
     public class RootNodeViewModel
     {

@@ -4,20 +4,13 @@ using System.ComponentModel;
 namespace Microsoft.HelpViewerKeywordIndex
 {
     /// <summary>
-    /// A table of contents node in the tree; a node with children holds a placeholder child, so
-    /// the tree shows an expander, until it is first expanded and its children are loaded.
+    /// A table of contents node; until it is first expanded, a node with children holds a null child.
     /// </summary>
     public class TocNodeViewModel : INotifyPropertyChanged
     {
-        private static readonly TocNodeViewModel placeholder = new TocNodeViewModel();
-
         private readonly TocNode node;
         private readonly HelpApiShim api;
         private bool isExpanded;
-
-        private TocNodeViewModel()
-        {
-        }
 
         public TocNodeViewModel(TocNode node, HelpApiShim api)
         {
@@ -25,7 +18,7 @@ namespace Microsoft.HelpViewerKeywordIndex
             this.api = api;
             Children = new ObservableCollection<TocNodeViewModel>();
             if (node.HasChildren)
-                Children.Add(placeholder);
+                Children.Add(null);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -42,9 +35,6 @@ namespace Microsoft.HelpViewerKeywordIndex
             get { return node.Url; }
         }
 
-        /// <summary>
-        /// Expanding the node the first time loads its children from the help agent.
-        /// </summary>
         public bool IsExpanded
         {
             get { return isExpanded; }
@@ -53,7 +43,7 @@ namespace Microsoft.HelpViewerKeywordIndex
                 if (value == isExpanded)
                     return;
                 isExpanded = value;
-                if (isExpanded && Children.Remove(placeholder))
+                if (isExpanded && Children.Remove(null))
                 {
                     foreach (TocNode child in api.GetTocNodes(node))
                         Children.Add(new TocNodeViewModel(child, api));

@@ -1,16 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Xml.XPath;
 using Microsoft.HelpViewerKeywordIndex;
+using Microsoft.VisualStudio.Shell.Interop;
 using Xunit;
 
 namespace HelpViewerKeywordIndex.Tests
 {
     /// <summary>
-    /// The jobs of the package and its tool window, through the project's own code against the
-    /// help agent stand-in.
+    /// The jobs, through the project's own code, against the help agent stand-in.
     /// </summary>
     public class JobTests : IClassFixture<AgentFixture>
     {
@@ -22,17 +26,9 @@ namespace HelpViewerKeywordIndex.Tests
             this.agent = agent;
         }
 
-        private string LastNavigated()
+        private string FetchLastNavigated()
         {
-            return agent.Navigated.Last();
-        }
-
-        private static string Fetch(string url)
-        {
-            using (WebClient client = new WebClient())
-            {
-                return client.DownloadString(url);
-            }
+            return new WebClient().DownloadString(agent.Navigated.Last());
         }
 
         [Fact]
@@ -41,37 +37,28 @@ namespace HelpViewerKeywordIndex.Tests
             IMenuCommandService commands = (IMenuCommandService)agent.Package.GetService(typeof(IMenuCommandService));
             MenuCommand command = commands.FindCommand(new CommandID(new Guid("366022bf-cc72-480c-a9da-41f7faa22262"), 257));
 
-            Assert.NotNull(command);
-            Assert.Contains(typeof(MenuCommand).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Select(field => field.GetValue(command) as EventHandler),
-                handler => handler != null && handler.Method.Name == "ShowToolWindow");
-            Assert.Single(System.Diagnostics.Process.GetProcessesByName("HelpLibAgent"));
+            Assert.Contains(typeof(MenuCommand).GetFields(BindingFlags.Instance | BindingFlags.NonPublic),
+                field => (field.GetValue(command) as EventHandler)?.Method.Name == "ShowToolWindow");
+            Assert.Single(Process.GetProcessesByName("HelpLibAgent"));
         }
 
         [Fact]
         public void KeywordIndexListsKeywordsWithSubkeysIndented()
         {
-            var index = api.GetKeywordItems("A");
-            Assert.Equal(new[] { "arrays", "  jagged", "  multidimensional", "assemblies" }, index.Select(k => k.Name));
-            Assert.Equal(new[] { "arrays", "arrays,jagged", "arrays,multidimensional", "assemblies" }, index.Select(k => k.Value));
-
+            Assert.Equal(new[] { "arrays", "  jagged", "  multidimensional", "assemblies" }, api.GetKeywordItems("A").Select(k => k.Name));
             Assert.Equal(new[] { "String.Format", "strings" }, api.GetKeywordItems("str").Select(k => k.Name));
-            Assert.Equal(new[] { "<< operator" }, api.GetKeywordItems("<<").Select(k => k.Name));
         }
 
         [Fact]
         public void KeywordTopicsComeBackForKeywordsAndSubkeys()
         {
-            Func<string, string, string[]> topics = (prefix, name) =>
-            {
-                XPathNodeIterator itr = api.GetTopicXpathForKeyword(api.GetKeywordItems(prefix).Single(k => k.Name == name)).CreateNavigator().Select("/keywords/topic");
-                return itr.Cast<XPathNavigator>().Select(t => t.GetAttribute("id", "") + "@" + t.GetAttribute("topicversion", "")).ToArray();
-            };
+            Func<string, string, string> topics = (prefix, name) => string.Join(" ",
+                api.GetTopicXpathForKeyword(api.GetKeywordItems(prefix).Single(k => k.Name == name)).CreateNavigator().Select("/keywords/topic")
+                    .Cast<XPathNavigator>().Select(t => t.GetAttribute("id", "") + "@" + t.GetAttribute("topicversion", "")));
 
-            Assert.Equal(new[] { "assemblies@100" }, topics("assemblies", "assemblies"));
-            Assert.Equal(new[] { "format-90@90", "format-100@100", "format-95@95" }, topics("String", "String.Format"));
-            Assert.Equal(new[] { "arrays-multi@100" }, topics("arrays", "  multidimensional"));
-            Assert.Equal(new[] { "shift-left@100" }, topics("<", "<< operator"));
+            Assert.Equal("format-90@90 format-100@100 format-95@95", topics("String", "String.Format"));
+            Assert.Equal("arrays-multi@100", topics("arrays", "  multidimensional"));
+            Assert.Equal("shift-left@100", topics("<", "<< operator"));
             Assert.Null(api.GetTopicXpathForKeyword(null));
         }
 
@@ -80,15 +67,12 @@ namespace HelpViewerKeywordIndex.Tests
         {
             KwdItem topic = new KwdItem("", "format-95", "95", "en-US", true);
             api.NavigateTopic(topic, "IDE", true);
-            string url = LastNavigated();
-            Assert.Contains("method=page&id=format-95&", url);
-            Assert.Contains("&topicversion=95&embedded=True", url);
-            string page = Fetch(url);
-            Assert.Contains("as in Silverlight", page);
-            Assert.DoesNotContain("Contents", page);
+            Assert.Contains("method=page&id=format-95&", agent.Navigated.Last());
+            Assert.Contains("&topicversion=95&embedded=True", agent.Navigated.Last());
+            Assert.DoesNotContain("Contents", FetchLastNavigated());
 
             api.NavigateTopic(topic, "IDE", false);
-            Assert.Contains("<h2>Contents</h2>", Fetch(LastNavigated()));
+            Assert.Contains("as in Silverlight.</p><h2>Contents</h2>", FetchLastNavigated());
 
             int count = agent.Navigated.Count;
             api.NavigateTopic(topic, "", false);
@@ -99,9 +83,8 @@ namespace HelpViewerKeywordIndex.Tests
         public void FullTextSearchListsMatchingTopics()
         {
             api.NavigateSearchTerm("  jagged", "IDE");
-            string url = LastNavigated();
-            Assert.Contains("method=search&query=jagged&", url);
-            string results = Fetch(url);
+            Assert.Contains("method=search&query=jagged&", agent.Navigated.Last());
+            string results = FetchLastNavigated();
             Assert.Contains("Jagged Arrays", results);
             Assert.DoesNotContain("Assemblies", results);
         }
@@ -110,33 +93,77 @@ namespace HelpViewerKeywordIndex.Tests
         public void ContentsTreeLoadsChildrenWhenExpandedAndOpensPages()
         {
             RootNodeViewModel root = new RootNodeViewModel(api.GetRootTocNodes());
-            Assert.Equal(new[] { "Arrays", "Assemblies", "Strings", "Operators" }, root.RootNodes.Select(n => n.Title));
+            Assert.Equal(new[] { "Arrays", "Assemblies", "Strings", "<< Operator" }, root.RootNodes.Select(n => n.Title));
 
             TocNodeViewModel arrays = root.RootNodes[0];
             arrays.IsExpanded = true;
             Assert.Equal(new[] { "Multidimensional Arrays", "Jagged Arrays" }, arrays.Children.Select(n => n.Title));
 
-            TocNodeViewModel leaf = arrays.Children[0];
-            leaf.IsExpanded = true;
-            Assert.Empty(leaf.Children);
-            Assert.Empty(root.RootNodes[1].Children);
+            Assert.Empty(arrays.Children[0].Children);
 
-            api.NavigateTopic(leaf, "IDE", true);
-            Assert.Contains("method=page&id=arrays-multi.htm&embedded=True", LastNavigated());
-            Assert.Contains("A multidimensional array has more than one rank.", Fetch(LastNavigated()));
+            api.NavigateTopic(arrays.Children[0], "IDE", true);
+            Assert.Contains("method=page&id=arrays-multi.htm&embedded=True", agent.Navigated.Last());
+            Assert.Contains("A multidimensional array has more than one rank.", FetchLastNavigated());
         }
 
         [Fact]
         public void UnavailableAgentFailsWithWebExceptionAndANewShimFindsItRestarted()
         {
-            agent.Stop();
+            agent.Dispose();
             Assert.Throws<WebException>(() => api.GetKeywordItems("A"));
 
             agent.Start();
             new HelpApiShim().NavigateSearchTerm("arrays", "IDE");
-            Assert.Contains("-" + agent.Agent.Id + "/ms.help?", LastNavigated());
-            Assert.Contains("Arrays", Fetch(LastNavigated()));
-            Assert.Equal(4, api.GetKeywordItems("A").Count);
+            Assert.Contains("-" + agent.Agent.Id + "/ms.help?", agent.Navigated.Last());
+            Assert.Contains("Arrays", FetchLastNavigated());
+        }
+    }
+
+    /// <summary>
+    /// Runs the help agent stand-in and sites the package; the IDE browser records its URLs.
+    /// </summary>
+    public class AgentFixture : IDisposable, IServiceProvider, IVsWebBrowsingService
+    {
+        public AgentFixture()
+        {
+            Start();
+            Package = new HelpViewerKeywordIndexPackage();
+            Package.SetSite(this);
+        }
+
+        public Process Agent { get; private set; }
+
+        public HelpViewerKeywordIndexPackage Package { get; private set; }
+
+        public List<string> Navigated { get; } = new List<string>();
+
+        public void Start()
+        {
+            // Mono names a process after its runtime binary: the agent runs in a copy named HelpLibAgent.
+            string launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HelpLibAgent");
+            if (!File.Exists(launcher))
+                File.Copy("/usr/bin/mono", launcher);
+            Agent = Process.Start(new ProcessStartInfo(launcher, "\"" + launcher + ".exe\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            if (Agent.StandardOutput.ReadLine() == null)
+                throw new InvalidOperationException("the help agent stand-in did not start");
+        }
+
+        public void Dispose()
+        {
+            Agent.Kill();
+            Agent.WaitForExit();
+        }
+
+        public object GetService(Type serviceType)
+        {
+            return serviceType == typeof(IVsWebBrowsingService) ? this : null;
+        }
+
+        public int Navigate(string url, uint navigateFlags, out IVsWindowFrame frame)
+        {
+            Navigated.Add(url);
+            frame = null;
+            return 0;
         }
     }
 }

@@ -3,7 +3,6 @@ using System;
 
 namespace Microsoft.VisualStudio.Shell
 {
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class ProvideToolWindowAttribute : Attribute
     {
         public ProvideToolWindowAttribute(Type toolType)
@@ -11,13 +10,11 @@ namespace Microsoft.VisualStudio.Shell
         }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class PackageRegistrationAttribute : Attribute
     {
         public bool UseManagedResourcesOnly { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class ProvideMenuResourceAttribute : Attribute
     {
         public ProvideMenuResourceAttribute(string resourceID, int version)
@@ -25,7 +22,6 @@ namespace Microsoft.VisualStudio.Shell
         }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class InstalledProductRegistrationAttribute : Attribute
     {
         public InstalledProductRegistrationAttribute(string productName, string productDetails, string productId)

@@ -8,15 +8,13 @@ namespace Microsoft.VisualStudio.Shell
 {
     public abstract class Package : IServiceProvider
     {
-        private static IServiceProvider globalProvider;
-        private IServiceProvider site;
+        private static IServiceProvider site;
         private OleMenuCommandService menuCommandService;
-        private readonly Dictionary<Tuple<Type, int>, ToolWindowPane> toolWindows = new Dictionary<Tuple<Type, int>, ToolWindowPane>();
+        private readonly Dictionary<string, ToolWindowPane> toolWindows = new Dictionary<string, ToolWindowPane>();
 
         public void SetSite(IServiceProvider site)
         {
-            this.site = site;
-            globalProvider = site;
+            Package.site = site;
             Initialize();
         }
 
@@ -27,19 +25,17 @@ namespace Microsoft.VisualStudio.Shell
 
         public object GetService(Type serviceType)
         {
-            if (serviceType == typeof(IMenuCommandService))
-                return menuCommandService;
-            return site == null ? null : site.GetService(serviceType);
+            return serviceType == typeof(IMenuCommandService) ? menuCommandService : GetGlobalService(serviceType);
         }
 
         public static object GetGlobalService(Type serviceType)
         {
-            return globalProvider == null ? null : globalProvider.GetService(serviceType);
+            return site == null ? null : site.GetService(serviceType);
         }
 
         public ToolWindowPane FindToolWindow(Type toolWindowType, int id, bool create)
         {
-            Tuple<Type, int> key = Tuple.Create(toolWindowType, id);
+            string key = toolWindowType.FullName + "#" + id;
             ToolWindowPane pane;
             if (!toolWindows.TryGetValue(key, out pane) && create)
             {

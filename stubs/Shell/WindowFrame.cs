@@ -19,7 +19,7 @@ namespace Microsoft.VisualStudio.Shell
             if (window == null)
             {
                 window = new Window { Title = pane.Caption, Content = pane.Content };
-                // A closed window gives the content back, so that the next Show can host it again.
+                // A closed window gives its content back for the next Show.
                 window.Closed += (sender, e) => { window.Content = null; window = null; };
             }
             window.Show();
