@@ -62,15 +62,16 @@ namespace HelpLibAgent
                     if (query["category"] == "topic")
                     {
                         // "keyword" or "keyword,subkey", each part URL-encoded as listed.
-                        string[] parts = (term + ",").Split(',');
+                        string[] parts = (term + ",").Split(',').Select(p => UrlDecode(p)).ToArray();
                         return new XElement("keywords", topics
-                            .Where(t => t.Elements("index").Any(i => A(i, "keyword") == UrlDecode(parts[0]) && A(i, "subkey") == UrlDecode(parts[1])))
+                            .Where(t => t.Elements("index").Any(i => A(i, "keyword") == parts[0] && A(i, "subkey") == parts[1]))
                             .Select(t => new XElement("topic", new XAttribute("id", A(t, "id")), new XAttribute("title", A(t, "title")),
                                 new XAttribute("topicversion", A(t, "version")), new XAttribute("topiclocale", A(t, "locale"))))).ToString();
                     }
+                    string prefix = UrlDecode(term);
                     return new XElement("keywords", topics.Elements("index")
                         .GroupBy(i => A(i, "keyword"))
-                        .Where(g => g.Key.StartsWith(UrlDecode(term), StringComparison.OrdinalIgnoreCase))
+                        .Where(g => g.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                         .OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase)
                         .Select(g => new XElement("keyword", new XAttribute("value", UrlEncode(g.Key)),
                             g.Select(i => A(i, "subkey")).Where(s => s != "").Distinct().OrderBy(s => s)
