@@ -201,6 +201,7 @@ namespace Microsoft.HelpViewerKeywordIndex
                     }  // Item attributes switch statement
                 }      // If we are at an element node
             }          // End of while reader statement
+            xmlReader.Close();
 
             return items;
         }

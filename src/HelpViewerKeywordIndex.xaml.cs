@@ -299,22 +299,23 @@ namespace Microsoft.HelpViewerKeywordIndex
                 {
 
                     IXPathNavigable topicXpath = api.GetTopicXpathForKeyword(kw);  
-                    XPathNavigator nav = topicXpath.CreateNavigator();
-                    XPathNodeIterator itr = nav.Select("/keywords/topic");
-                    // Moves to the first topic, where the loop below and the else branch start.
-                    itr.MoveNext();
 
                     if (topicXpath == null)
                     {
                         return;
                     }
 
+                    XPathNavigator nav = topicXpath.CreateNavigator();
+                    XPathNodeIterator itr = nav.Select("/keywords/topic");
+                    // Moves to the first topic, where the loop below and the else branch start.
+                    itr.MoveNext();
+
                     // Better handle disambiguation, use the items already in the list box, just add new entries
                     if (kw.Disambiguated != true)
                     {
                         // Entries are inserted at SelectedIndex + 1 each time, so they appear
                         // beneath the keyword in reverse document order.
-                        if (itr.Count > 2)
+                        if (itr.Count > 1)
                         {
                             // Loop over the nodes, add it to the list for them to navigate
                             do
@@ -496,25 +497,23 @@ namespace Microsoft.HelpViewerKeywordIndex
         private void tocTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
            
-            try
-            {
                // Null when the new item is not a TocNodeViewModel; NavigateTopic ignores null.
                TocNodeViewModel tovm = e.NewValue as TocNodeViewModel;
-                // Navigation is deferred to background priority, so a WebException there is not
-                // caught by this handler.
+                // Navigation is deferred to background priority, so a WebException is caught there.
                 Dispatcher.BeginInvoke(new bindListDelegate(() =>
                  {
-                     api.NavigateTopic(tovm, this.browser, this.hideToc);
-
+                    try
+                    {
+                        api.NavigateTopic(tovm, this.browser, this.hideToc);
+                    }
+                    catch (WebException ex)
+                    {
+                        txtExceptionDetails.Text = ex.Message + ":  Help Agent unavailable, attempting to restart";
+                        txtExceptionDetails.Visibility = Visibility.Visible;
+                        api = new HelpApiShim();
+                    }
                  }), DispatcherPriority.Background);
                 
-            }
-            catch (WebException ex)
-            {
-                txtExceptionDetails.Text = ex.Message + ":  Help Agent unavailable, attempting to restart";
-                txtExceptionDetails.Visibility = Visibility.Visible;
-                api = new HelpApiShim();
-            }
         }
 
         /// <summary>
