@@ -81,10 +81,10 @@ namespace Microsoft.HelpViewerKeywordIndex
             if (tocNode == null)
                 return nodes;
 
-            string openItufClicked = buildHelpUrl("children", tocNode.Id, "VS", "100", "xml", "");
+            string childrenUrl = buildHelpUrl("children", tocNode.Id, "VS", "100", "xml", "");
 
             // Loop over children of the toc node, adding them to the tree if they have child nodes 
-            XPathDocument helpXPathDoc = HelpUtility.GetHelpXmlAsXPathDocument(openItufClicked);
+            XPathDocument helpXPathDoc = HelpUtility.GetHelpXmlAsXPathDocument(childrenUrl);
             XPathNavigator helpNav = helpXPathDoc.CreateNavigator();
 
             helpNav.MoveToRoot();
@@ -165,13 +165,13 @@ namespace Microsoft.HelpViewerKeywordIndex
             string url = buildHelpUrl("keywords", HttpUtility.UrlEncode(keyword), "VS", "100", "xml", "&pageSize=100000&pagenumber=1");
 
             // Get the xml stream from help
-            Stream reader = HelpUtility.GetHelpXmlAsStream(url);
+            Stream stream = HelpUtility.GetHelpXmlAsStream(url);
 
             // if no items are found, return an empty list
-            if (reader == null)
+            if (stream == null)
                 return items;
             
-            XmlTextReader xmlReader = new XmlTextReader(reader);
+            XmlTextReader xmlReader = new XmlTextReader(stream);
 
             string kwdId = "";
             while (xmlReader.Read())

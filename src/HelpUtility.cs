@@ -43,9 +43,9 @@ namespace Microsoft.HelpViewerKeywordIndex
         /// </summary>
         public static void LaunchBrowserHelp(string Url)
         {
-            ProcessStartInfo ieAppProc = new ProcessStartInfo(Url);
-            ieAppProc.UseShellExecute = true;
-            System.Diagnostics.Process.Start(ieAppProc);
+            ProcessStartInfo startInfo = new ProcessStartInfo(Url);
+            startInfo.UseShellExecute = true;
+            System.Diagnostics.Process.Start(startInfo);
         }
 
         /// <summary>

@@ -324,25 +324,25 @@ namespace Microsoft.HelpViewerKeywordIndex
                                 newKwd.Version = itr.Current.GetAttribute("topicversion", nav.NamespaceURI);
                                 newKwd.Id = itr.Current.GetAttribute("id", nav.NamespaceURI);
                                 newKwd.Locale = itr.Current.GetAttribute("topiclocale", nav.NamespaceURI);
-                                string blah = "    -" + HttpUtility.HtmlDecode(itr.Current.GetAttribute("title", nav.NamespaceURI));
+                                string entryName = "    -" + HttpUtility.HtmlDecode(itr.Current.GetAttribute("title", nav.NamespaceURI));
                                 // Known topic versions get a readable suffix; other values leave
                                 // the title unchanged.
                                 switch (newKwd.Version)
                                 {
                                     case "90":
-                                        blah += " - .NET 3.5";
+                                        entryName += " - .NET 3.5";
                                        break;
                                     case "100":
-                                        blah += " - .NET 4";
+                                        entryName += " - .NET 4";
                                         break;
                                     case "95":
-                                        blah += " - Silverlight";
+                                        entryName += " - Silverlight";
                                         break;
                                     default:                                        
                                         break;
                                 }
                                 
-                                newKwd.Name = blah;
+                                newKwd.Name = entryName;
                                 newKwd.IsTopic = true;
                    
                                 ObservableCollection<KwdItem> source = listBox1.ItemsSource as ObservableCollection<KwdItem>;
