@@ -42,13 +42,11 @@ namespace Microsoft.HelpViewerKeywordIndex
             // Start the agent, we need the port info to build the strings
             HelpUtility.StartHelpAgent();
 
-            string helpAgentPID;
             // Throws IndexOutOfRangeException if no agent process is found after starting it.
             Process[] helpAgentProcesses = Process.GetProcessesByName("helplibagent");
 
             // ensure we get the correct PID
-            int i = helpAgentProcesses[0].Id;
-            helpAgentPID = i.ToString();
+            string helpAgentPID = helpAgentProcesses[0].Id.ToString();
 
             // Example: session 1 and PID 4321 give ".../help/1-4321/ms.help?".
             _baseOfflineUrlSession = baseOfflineUrl + NativeMethods.GetSessionNumber().ToString() + "-" + helpAgentPID + "/ms.help?";
@@ -253,9 +251,7 @@ namespace Microsoft.HelpViewerKeywordIndex
             string encodedKeyword = HttpUtility.UrlEncode(kwd.Value.TrimStart());
             string helpCall = buildHelpUrl("keywords", encodedKeyword, "VS", "100", "xml", "&category=topic");
 
-            XPathDocument helpXPathDoc = HelpUtility.GetHelpXmlAsXPathDocument(helpCall);
-
-            return helpXPathDoc;
+            return HelpUtility.GetHelpXmlAsXPathDocument(helpCall);
         }
 
         /// <summary>

@@ -27,14 +27,12 @@ namespace Microsoft.HelpViewerKeywordIndex
             WebRequest request = WebRequest.Create(helpUrl);  
           
             // Get response stream   
-            Stream stream = request.GetResponse().GetResponseStream();
-            return stream;
+            return request.GetResponse().GetResponseStream();
         }
 
         public static XPathDocument GetHelpXmlAsXPathDocument(string helpUrl)
         {
-            XPathDocument doc = new XPathDocument(GetHelpXmlAsStream(helpUrl));
-            return doc;
+            return new XPathDocument(GetHelpXmlAsStream(helpUrl));
         
         }
 
@@ -71,8 +69,7 @@ namespace Microsoft.HelpViewerKeywordIndex
             // The command value may carry quotes and arguments; they are stripped and the path cut
             // after ".exe", then lowercased.
             string loc = string.Empty;
-            RegistryKey registryKey = null;
-            using (registryKey = Registry.ClassesRoot.OpenSubKey(@"MS-XHelp\shell\open\command", false))
+            using (RegistryKey registryKey = Registry.ClassesRoot.OpenSubKey(@"MS-XHelp\shell\open\command", false))
             {
                 loc = registryKey.GetValue(null).ToString().ToLower().Replace("\"", "");
                 if (!loc.EndsWith("exe"))
@@ -108,12 +105,11 @@ namespace Microsoft.HelpViewerKeywordIndex
         /// </summary>
         public static void StartHelpAgent()
         {
-            System.Diagnostics.Process helpAgentProcess = null;
             // Starts the agent only when no matching process runs; the Process object is disposed
             // but the agent keeps running.
             if (!IsProcessOpen("HelpLibAgent"))
             {
-                using (helpAgentProcess = new System.Diagnostics.Process())
+                using (System.Diagnostics.Process helpAgentProcess = new System.Diagnostics.Process())
                 {
                     helpAgentProcess.EnableRaisingEvents = false;
 

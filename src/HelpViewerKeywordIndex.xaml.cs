@@ -67,7 +67,6 @@ namespace Microsoft.HelpViewerKeywordIndex
             indexDispatch(defaultIndexQueryText);
             
             // Read settings file
-            IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
             // The file holds two lines: the browser string, then the hideToc bool; with no file
             // the default browser is chosen and the TOC box cleared.
             if (isoStore.FileExists(userConfigFile))
@@ -110,9 +109,7 @@ namespace Microsoft.HelpViewerKeywordIndex
            
             // Loads the root TOC nodes synchronously, so opening the window waits on the help
             // agent.
-            RootNodeViewModel rootNode = rootNodes();
-            
-            this.DataContext = rootNode;
+            this.DataContext = rootNodes();
             
         }
 
@@ -161,20 +158,14 @@ namespace Microsoft.HelpViewerKeywordIndex
             {
                 // On any exception the shim is rebuilt once and the call retried; a second failure
                 // is thrown out of the constructor.
-                ObservableCollection<TocNode> hinodes = api.GetRootTocNodes();
-                RootNodeViewModel root = new RootNodeViewModel(hinodes);
-
-                return root;
+                return new RootNodeViewModel(api.GetRootTocNodes());
             }
             catch (Exception)
             {
                 // Do this in case we get an exception from off/online changes, just restart and try again
                 api = new HelpApiShim();
 
-                ObservableCollection<TocNode> hinodes = api.GetRootTocNodes();
-                RootNodeViewModel root = new RootNodeViewModel(hinodes);
-
-                return root;
+                return new RootNodeViewModel(api.GetRootTocNodes());
             }
             
 
@@ -239,10 +230,9 @@ namespace Microsoft.HelpViewerKeywordIndex
 
                 // Controls are touched only inside Dispatcher.Invoke because this runs off the UI
                 // thread.
-                ObservableCollection<KwdItem> newList = new ObservableCollection<KwdItem>();
 
                 // Get updated list from the help api
-                newList = api.GetKeywordItems(searchText);
+                ObservableCollection<KwdItem> newList = api.GetKeywordItems(searchText);
 
                 // Display it, overwriting what was in here before
                 Dispatcher.Invoke(new bindListDelegate(() => 
@@ -287,7 +277,7 @@ namespace Microsoft.HelpViewerKeywordIndex
             {
                 txtExceptionDetails.Text = "";
                 txtExceptionDetails.Visibility = Visibility.Hidden;
-                KwdItem kw = (e.AddedItems[0] as KwdItem);
+                KwdItem kw = e.AddedItems[0] as KwdItem;
 
                 // Topic items, including those inserted by disambiguation below, navigate
                 // directly.
