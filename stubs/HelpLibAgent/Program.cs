@@ -46,9 +46,9 @@ namespace HelpLibAgent
             }
         }
 
-        private static string A(XElement topic, string name)
+        private static string Attr(XElement element, string name)
         {
-            return (string)topic.Attribute(name) ?? "";
+            return (string)element.Attribute(name) ?? "";
         }
 
         // The answer to one ms.help call, or null when there is none.
@@ -64,38 +64,38 @@ namespace HelpLibAgent
                         // "keyword" or "keyword,subkey", each part URL-encoded as listed.
                         string[] parts = (term + ",").Split(',').Select(p => UrlDecode(p)).ToArray();
                         return new XElement("keywords", topics
-                            .Where(t => t.Elements("index").Any(i => A(i, "keyword") == parts[0] && A(i, "subkey") == parts[1]))
-                            .Select(t => new XElement("topic", new XAttribute("id", A(t, "id")), new XAttribute("title", A(t, "title")),
-                                new XAttribute("topicversion", A(t, "version")), new XAttribute("topiclocale", A(t, "locale"))))).ToString();
+                            .Where(t => t.Elements("index").Any(i => Attr(i, "keyword") == parts[0] && Attr(i, "subkey") == parts[1]))
+                            .Select(t => new XElement("topic", new XAttribute("id", Attr(t, "id")), new XAttribute("title", Attr(t, "title")),
+                                new XAttribute("topicversion", Attr(t, "version")), new XAttribute("topiclocale", Attr(t, "locale"))))).ToString();
                     }
                     string prefix = UrlDecode(term);
                     return new XElement("keywords", topics.Elements("index")
-                        .GroupBy(i => A(i, "keyword"))
+                        .GroupBy(i => Attr(i, "keyword"))
                         .Where(g => g.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                         .OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase)
                         .Select(g => new XElement("keyword", new XAttribute("value", UrlEncode(g.Key)),
-                            g.Select(i => A(i, "subkey")).Where(s => s != "").Distinct().OrderBy(s => s)
+                            g.Select(i => Attr(i, "subkey")).Where(s => s != "").Distinct().OrderBy(s => s)
                              .Select(s => new XElement("subkey", new XAttribute("display", UrlEncode(s))))))).ToString();
 
                 case "children":
-                    return new XElement("children", (id == "-1" ? catalog : topics.FirstOrDefault(t => A(t, "id") == id) ?? new XElement("none")).Elements("topic")
-                        .Select(t => new XElement("topic", new XAttribute("id", A(t, "id")), new XElement("title", A(t, "title")), new XElement("url", A(t, "url"))))).ToString();
+                    return new XElement("children", (id == "-1" ? catalog : topics.FirstOrDefault(t => Attr(t, "id") == id) ?? new XElement("none")).Elements("topic")
+                        .Select(t => new XElement("topic", new XAttribute("id", Attr(t, "id")), new XElement("title", Attr(t, "title")), new XElement("url", Attr(t, "url"))))).ToString();
 
                 case "page":
                     // A topic id, or the url of a table of contents node.
-                    XElement topic = topics.FirstOrDefault(t => A(t, "id") == id || A(t, "url") == id);
+                    XElement topic = topics.FirstOrDefault(t => Attr(t, "id") == id || Attr(t, "url") == id);
                     if (topic == null)
                         return null;
-                    string page = "<html><body><h1>" + HtmlEncode(A(topic, "title")) + "</h1><p>" + HtmlEncode((string)topic.Element("text")) + "</p>";
+                    string page = "<html><body><h1>" + HtmlEncode(Attr(topic, "title")) + "</h1><p>" + HtmlEncode((string)topic.Element("text")) + "</p>";
                     if (!string.Equals(query["embedded"], "True", StringComparison.OrdinalIgnoreCase))
-                        page += "<h2>Contents</h2>" + string.Concat(catalog.Elements("topic").Select(t => "<p>" + HtmlEncode(A(t, "title")) + "</p>"));
+                        page += "<h2>Contents</h2>" + string.Concat(catalog.Elements("topic").Select(t => "<p>" + HtmlEncode(Attr(t, "title")) + "</p>"));
                     return page + "</body></html>";
 
                 case "search":
-                    var found = topics.Where(t => (A(t, "title") + "\n" + (string)t.Element("text")).IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+                    var found = topics.Where(t => (Attr(t, "title") + "\n" + (string)t.Element("text")).IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
                     return "<html><body><h1>Search: " + HtmlEncode(term) + "</h1>"
                         + (found.Count == 0 ? "<p>No topic found.</p>" : "")
-                        + string.Concat(found.Select(t => "<p><a href=\"ms.help?method=page&amp;id=" + UrlEncode(A(t, "id")) + "\">" + HtmlEncode(A(t, "title")) + "</a></p>"))
+                        + string.Concat(found.Select(t => "<p><a href=\"ms.help?method=page&amp;id=" + UrlEncode(Attr(t, "id")) + "\">" + HtmlEncode(Attr(t, "title")) + "</a></p>"))
                         + "</body></html>";
             }
             return null;
